@@ -5,7 +5,6 @@ using System.Windows.Documents;
 using System.Windows.Shapes;
 using System.IO;
 using SquirrelsWPFObjects;
-using SquirrelsWPFControls;
 using System.Diagnostics;
 using System.Reflection;
 

@@ -664,17 +664,23 @@ namespace AirParrot2
             AirParrotSettings._LastMediaFileOpenFolder = (tempSettingValue == null) ? AirParrotSettings._LastMediaFileOpenFolder : tempSettingValue;
             // Advanced logging
             tempSettingValue = MainWindow.GetKVStoreValue("LoggingLevel", false);
-            // Exact-case match on "D" or "V". Everything else, including null, resets the level to
-            // Info, even when a different level was set earlier.
+            // Exact-case match on the upper-case names SaveSettings writes, or the older "D" or
+            // "V". Everything else, including null, resets the level to Info, even when a
+            // different level was set earlier.
             switch (tempSettingValue)
             {
+                case "ERROR":
+                    AirParrotSettings._LoggingLevel = Squirrels.LogLevel.Error;
+                    break;
                 case "D":
+                case "DEBUG":
                     AirParrotSettings._LoggingLevel = Squirrels.LogLevel.Debug;
                     break;
                 case "V":
+                case "VERBOSE":
                     AirParrotSettings._LoggingLevel = Squirrels.LogLevel.Verbose;
                     break;
-                default: // Includes "I"
+                default: // Includes "I" and "INFO"
                     AirParrotSettings._LoggingLevel = Squirrels.LogLevel.Info;
                     break;
             }

@@ -13,12 +13,14 @@ namespace AirParrot2
         public string ExceptionText = null;
         public static System.Windows.Media.ImageSource WindowIcon = null;
         public Squirrels.SQMDNSService DeviceContext = null;
+        /// <summary>The OK button's text where a caller gives none; App sets it to the localized text.</summary>
+        public static string OkButtonDefaultText = null;
 
         public MessageWindow(string messageText)
         {
             InitializeComponent();
-            // Shorter constructors pass null for any missing part, leaving the XAML defaults of
-            // "OK" and a hidden Cancel button.
+            // Shorter constructors pass null for any missing part, leaving OkButtonDefaultText on
+            // the OK button and a hidden Cancel button.
             CreateMessageWindow(messageText, null, null, null);
         }
 
@@ -70,8 +72,9 @@ namespace AirParrot2
             this.MessageText.Text = messageText;
             if (header != null) this.Title = header;
 
-            // Empty button text keeps the XAML default content. In that case Tag stays null, so OK
-            // returns true.
+            // Empty button text shows OkButtonDefaultText, or the XAML's "OK" while that is unset.
+            // In that case Tag stays null, so OK returns true.
+            this.OkButton.Content = OkButtonDefaultText ?? this.OkButton.Content;
             if (!String.IsNullOrEmpty(firstButtonText))
             {
                 this.OkButton.Content = firstButtonText;

@@ -48,6 +48,7 @@ public  partial class PasswordWindow
         if (Password.Password != "")
         {
             password = Password.Password;
+            savePassword = savePw.IsChecked == true;
             Close();
         }
     }
@@ -58,6 +59,7 @@ public  partial class PasswordWindow
         if (e.Key == Key.Return && Password.Password != "")
         {
             password = Password.Password;
+            savePassword = savePw.IsChecked == true;
             Close();
         }
     }

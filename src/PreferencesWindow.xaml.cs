@@ -9,7 +9,6 @@ using AirParrotNative;
 using AirParrot2.Properties;
 using Squirrels;
 using SquirrelsWPFObjects;
-using SquirrelsWPFControls;
 
 namespace AirParrot2
 {

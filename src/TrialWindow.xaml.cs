@@ -7,7 +7,6 @@ using System.Windows.Controls.Primitives;
 using System.Windows.Navigation;
 using System.Diagnostics;
 using AirParrot2.Properties;
-using SquirrelsWPFControls;
 
 namespace AirParrot2
 {
@@ -141,6 +140,22 @@ namespace AirParrot2
             LicenseKeyWithHyphen = LicenseBoxOne.Text + "-" + LicenseBoxTwo.Text + "-" + LicenseBoxThree.Text + "-" + LicenseBoxFour.Text + "-" + LicenseBoxFive.Text + "-" + LicenseBoxSix.Text + "\0";
 
             SetFormKeyValidationState();
+        }
+        private void OnPaste(object sender, DataObjectPastingEventArgs e)
+        {
+            // A key longer than one box is spread over the six boxes, six characters each,
+            // without its hyphens and spaces, instead of the plain paste into the first box.
+            string text = e.SourceDataObject.GetData(DataFormats.UnicodeText, true) as string;
+            string key = new string((text ?? "").Where(c => c != '-' && !char.IsWhiteSpace(c)).ToArray());
+            if (key.Length <= 6)
+                return;
+
+            TextBox[] boxes = { LicenseBoxOne, LicenseBoxTwo, LicenseBoxThree, LicenseBoxFour, LicenseBoxFive, LicenseBoxSix };
+            for (int i = 0; i < boxes.Length; i++)
+            {
+                boxes[i].Text = key.Length > i * 6 ? key.Substring(i * 6, Math.Min(6, key.Length - i * 6)) : "";
+            }
+            e.CancelCommand();
         }
         private void TryAirParrot_Click(object sender, RoutedEventArgs e)
         {

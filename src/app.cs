@@ -14,7 +14,6 @@ using System.Net;
 using AppLimit.NetSparkle;
 
 using SquirrelsWPFObjects;
-using SquirrelsWPFControls;
 using System.Windows.Threading;
 using System.Globalization;
 
