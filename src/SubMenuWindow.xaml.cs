@@ -792,6 +792,7 @@ namespace AirParrot2
             Logger.V("File name: " + fi.Name + " Path: " + fi.FullName);
             AirParrotSourceListItem item = new AirParrotSourceListItem();
             item.SourceType = AirParrotSourceListItem.SourceTypes.Media;
+            item.Name = fi.Name;
             item.MediaFileName = fi.Name;
             item.MediaFilePath = fi.FullName;
 
