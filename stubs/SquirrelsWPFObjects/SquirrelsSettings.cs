@@ -21,11 +21,12 @@ namespace SquirrelsWPFObjects
         /// </summary>
         public static Dictionary<string, string> LoadSettingsFileToDictionary()
         {
-            if (!File.Exists(SettingsFilePath))
+            string path = SettingsFilePath;
+            if (!File.Exists(path))
                 return null;
 
             var settings = new Dictionary<string, string>();
-            foreach (string line in File.ReadAllLines(SettingsFilePath))
+            foreach (string line in File.ReadAllLines(path))
             {
                 int split = line.IndexOf('=');
                 if (split > 0)
@@ -36,8 +37,7 @@ namespace SquirrelsWPFObjects
 
         public static void DeleteSettingsFile()
         {
-            if (File.Exists(SettingsFilePath))
-                File.Delete(SettingsFilePath);
+            File.Delete(SettingsFilePath);
         }
     }
 }
