@@ -551,7 +551,7 @@ namespace AirParrot2
             const string LANGCHINESESIMPLIFIED = "zh";
             const string LANGRUSSIAN = "ru";
             const string LANGPOLISH = "pl";
-            const string LANGPORTUGESE = "pr";
+            const string LANGPORTUGESE = "pt";
             const string LANGINDONESIAN = "id";
             const string LANGTURKISH = "tr";
             const string LANGHUNGARIAN = "hu";
@@ -864,10 +864,8 @@ namespace AirParrot2
                         MainWindow.SetValueInKVStore("SelectedSource_DisplayResHeight", AirParrotSettings._SelectedSource.DisplayResHeight.ToString(), true, true);
                         break;
                     case AirParrotSourceListItem.SourceTypes.Media:
-                        // ToString() is called on the file name and path, so both must be non-null
-                        // when the source type is Media.
-                        MainWindow.SetValueInKVStore("SelectedSource_MediaFileName", AirParrotSettings._SelectedSource.MediaFileName.ToString(), true, true);
-                        MainWindow.SetValueInKVStore("SelectedSource_MediaFilePath", AirParrotSettings._SelectedSource.MediaFilePath.ToString(), true, true);
+                        MainWindow.SetValueInKVStore("SelectedSource_MediaFileName", AirParrotSettings._SelectedSource.MediaFileName, true, true);
+                        MainWindow.SetValueInKVStore("SelectedSource_MediaFilePath", AirParrotSettings._SelectedSource.MediaFilePath, true, true);
                         break;
                     default:
                         break;

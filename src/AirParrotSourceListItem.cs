@@ -26,6 +26,7 @@ namespace AirParrot2
 				_Name = value;
 				NotifyPropertyChanged("Name");
 				NotifyPropertyChanged("FullName");
+				NotifyPropertyChanged("DisplayName");
 			}
 		}
 
@@ -187,6 +188,8 @@ namespace AirParrot2
             {
                 _ApplicationWindowName = value;
                 NotifyPropertyChanged("ApplicationWindowName");
+                NotifyPropertyChanged("FullName");
+                NotifyPropertyChanged("DisplayName");
             }
         }
         public int DisplayIndex
@@ -199,6 +202,7 @@ namespace AirParrot2
             {
                 _DisplayIndex = value;
                 NotifyPropertyChanged("DisplayIndex");
+                NotifyPropertyChanged("FullName");
             }
         }
         /// <summary>
@@ -237,6 +241,7 @@ namespace AirParrot2
             {
                 _DisplayResWidth = value;
                 NotifyPropertyChanged("DisplayResWidth");
+                NotifyPropertyChanged("FullName");
             }
         }
         public double DisplayResHeight
@@ -249,6 +254,7 @@ namespace AirParrot2
             {
                 _DisplayResHeight = value;
                 NotifyPropertyChanged("DisplayResHeight");
+                NotifyPropertyChanged("FullName");
             }
         }
         /// <summary>
@@ -414,6 +420,9 @@ namespace AirParrot2
                 _SouceType = value;
                 NotifyPropertyChanged("SourceType");
                 NotifyPropertyChanged("IconSource");
+                NotifyPropertyChanged("FullName");
+                NotifyPropertyChanged("DisplayName");
+                NotifyPropertyChanged("HasIcon");
             }
         }
 

@@ -42,12 +42,12 @@ public partial class MirroringReminderWindow
 
     private void MirroringReminderWindow_LocationChanged(object sender, EventArgs e)
     {
-        Bounds = new Rect(Top, Left, Width, Height);
+        Bounds = new Rect(Left, Top, Width, Height);
     }
 
     private void MirroringReminderWindow_SizeChanged(object sender, SizeChangedEventArgs e)
     {
-        Bounds = new Rect(Top, Left, Width, Height);
+        Bounds = new Rect(Left, Top, Width, Height);
     }
 
     private void ContinueButton_Click(object sender, RoutedEventArgs e)

@@ -365,11 +365,14 @@ namespace AirParrot2
                     // afterwards. Without this, the next click outside would not be seen here.
                     if (Mouse.Captured != null && Mouse.Captured is Thumb && Mouse.Captured.GetType() == typeof(Thumb))
                     {
+                        ((Thumb)Mouse.Captured).DragCompleted -= DestinationVolumeSlider_LostFocus;
                         ((Thumb)Mouse.Captured).DragCompleted += DestinationVolumeSlider_LostFocus;
+                        ((Thumb)Mouse.Captured).PreviewMouseUp -= DestinationVolumeSlider_LostFocus;
                         ((Thumb)Mouse.Captured).PreviewMouseUp += DestinationVolumeSlider_LostFocus;
                     }
                     else if (Mouse.Captured != null && Mouse.Captured is RepeatButton && Mouse.Captured.GetType() == typeof(RepeatButton))
                     {
+                        ((RepeatButton)Mouse.Captured).Click -= DestinationVolumeSlider_LostFocus;
                         ((RepeatButton)Mouse.Captured).Click += DestinationVolumeSlider_LostFocus;
                     }
 
@@ -701,6 +704,7 @@ namespace AirParrot2
 
             if (parent != null)
             {
+                CloseSubMenu();
                 PreviousSubMenuWindow = new SubMenuWindow(item, this, MainMenu, parent);
                 p = parent.PointToScreen(new Point(0, 0));
                 // Screen coordinates are converted from device pixels to WPF units. The
@@ -730,7 +734,7 @@ namespace AirParrot2
                 {
                     PreviousSubMenuWindow.Top = p1.Y;
 
-                    if (p.X + parent.ActualWidth + PreviousSubMenuWindow.Width > p2.X)
+                    if (p1.X + parent.ActualWidth + PreviousSubMenuWindow.Width > p2.X)
                     {
                         PreviousSubMenuWindow.Left = p1.X - PreviousSubMenuWindow.Width;
                     }

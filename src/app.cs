@@ -96,13 +96,18 @@ namespace AirParrot2
         {
             object setApp = e.ExceptionObject;
 
-            Exception exception = new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
+            Exception exception = setApp as Exception ?? new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
 
-            GracefullyHandleException(exception);
+            // The exception may come from a background thread: the message window and Shutdown
+            // need the UI thread.
+            Application.Current.Dispatcher.Invoke(new Action(() =>
+            {
+                GracefullyHandleException(exception);
 
-            App theApp = (App)Application.Current;
+                App theApp = (App)Application.Current;
 
-            Application.Current.Shutdown();
+                Application.Current.Shutdown();
+            }));
         }
 
         private void App_DispatcherUnhandledException(object sender, DispatcherUnhandledExceptionEventArgs e)
@@ -127,7 +132,7 @@ namespace AirParrot2
                 return;
 
             DateTime now = DateTime.Now;
-            string fileName = "AirParrot2Error_" + now.ToString("yyyyMMddhhmmss") + ".log";
+            string fileName = "AirParrot2Error_" + now.ToString("yyyyMMddHHmmss") + ".log";
             string errorFilepath = SquirrelsWindowsEnvironment.GetDefaultOutputFileDirectory(AirParrotRegistrySettings.UseRoamingFolder);
 
             string fullPath = Path.Combine(errorFilepath, fileName);
@@ -149,7 +154,7 @@ namespace AirParrot2
             Window window = null;
 
             // Step through the application and find the topmost open window
-            if (app.MainWindow.GetType() == typeof(MainWindow))
+            if (app.MainWindow != null && app.MainWindow.GetType() == typeof(MainWindow))
             {
                 MainWindow mainWindow = (MainWindow)app.MainWindow;
                 if (mainWindow != null)
@@ -166,6 +171,7 @@ namespace AirParrot2
                             {
                                 window = (Window)ownedWindow;
                             }
+                            messageWindow.Owner = window;
                         }
                     }
                 }
@@ -301,21 +307,23 @@ namespace AirParrot2
 
                 try
                 {
-                    Stream requestStream = request.GetRequestStream();
-                    requestStream.Write(postBytes, 0, postBytes.Length);
-                    requestStream.Close();
-
-                    HttpWebResponse response = (HttpWebResponse)request.GetResponse();
-
-                    if (response.StatusCode == HttpStatusCode.OK)
+                    using (Stream requestStream = request.GetRequestStream())
                     {
-                        SquirrelsCommonLogger.WriteLine("Successfully sent system profile");
+                        requestStream.Write(postBytes, 0, postBytes.Length);
                     }
-                    else
+
+                    using (HttpWebResponse response = (HttpWebResponse)request.GetResponse())
                     {
-                        SquirrelsCommonLogger.WriteLine("Error sending system profile");
-                        SquirrelsCommonLogger.WriteLine("   status code: " + response.StatusCode.ToString());
-                        SquirrelsCommonLogger.WriteLine("   status desc: " + response.StatusDescription);
+                        if (response.StatusCode == HttpStatusCode.OK)
+                        {
+                            SquirrelsCommonLogger.WriteLine("Successfully sent system profile");
+                        }
+                        else
+                        {
+                            SquirrelsCommonLogger.WriteLine("Error sending system profile");
+                            SquirrelsCommonLogger.WriteLine("   status code: " + response.StatusCode.ToString());
+                            SquirrelsCommonLogger.WriteLine("   status desc: " + response.StatusDescription);
+                        }
                     }
                 }
                 catch (Exception e)
