@@ -31,8 +31,8 @@ namespace AirParrot2
 
             // Check the local override for debug menu options
             bool debugMenuOptions = false;
-            string debugDebugMenuOptions = ConfigurationManager.AppSettings.Get("ShowDebugMenuOptions");
-            if (!SquirrelsWPFExtendedFunctionality.TryParseBool(debugDebugMenuOptions, out debugMenuOptions))
+            string showDebugMenuOptions = ConfigurationManager.AppSettings.Get("ShowDebugMenuOptions");
+            if (!SquirrelsWPFExtendedFunctionality.TryParseBool(showDebugMenuOptions, out debugMenuOptions))
                 debugMenuOptions = false;
 
             if (debugMenuOptions)
@@ -71,7 +71,7 @@ namespace AirParrot2
         {
             // Save some variables to the StartupEnviroment
             SquirrelsWindowsEnvironment.AppCurrent = Application.Current;
-            SquirrelsWindowsEnvironment.AppGuid = ((GuidAttribute)System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value.ToString();
+            SquirrelsWindowsEnvironment.AppGuid = ((GuidAttribute)System.Reflection.Assembly.GetExecutingAssembly().GetCustomAttributes(typeof(GuidAttribute), false).GetValue(0)).Value;
             SquirrelsWindowsEnvironment.AppName = APPNAME;
             SquirrelsWindowsEnvironment.AppVersion = System.Reflection.Assembly.GetExecutingAssembly().GetName().Version.ToString();
             SquirrelsWindowsEnvironment.LogStartup = AirParrotConfigSettings.LogStartup;
@@ -94,17 +94,13 @@ namespace AirParrot2
 
         private void CurrentDomain_UnhandledException(object sender, UnhandledExceptionEventArgs e)
         {
-            object setApp = e.ExceptionObject;
-
-            Exception exception = setApp as Exception ?? new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
+            Exception exception = e.ExceptionObject as Exception ?? new Exception("UNHANDLED EXCEPTION FROM CURRENT DOMAIN");
 
             // The exception may come from a background thread: the message window and Shutdown
             // need the UI thread.
             Application.Current.Dispatcher.Invoke(new Action(() =>
             {
                 GracefullyHandleException(exception);
-
-                App theApp = (App)Application.Current;
 
                 Application.Current.Shutdown();
             }));
@@ -290,14 +286,14 @@ namespace AirParrot2
             if (updateStatUrl == null)
                 return;
 
-            var request = ((HttpWebRequest)WebRequest.Create(new Uri(updateStatUrl)));
+            var request = (HttpWebRequest)WebRequest.Create(new Uri(updateStatUrl));
             request.ContentType = "application/json";
             request.Method = "POST";
 
-            Dictionary<string, string> UpdateStats= SquirrelsWindowsEnvironment.GetUpdateStats();
-            if (UpdateStats != null)
+            Dictionary<string, string> updateStats = SquirrelsWindowsEnvironment.GetUpdateStats();
+            if (updateStats != null)
             {
-                string json = JsonConvert.SerializeObject(UpdateStats);
+                string json = JsonConvert.SerializeObject(updateStats);
 
                 ASCIIEncoding encoding = new ASCIIEncoding();
 
