@@ -88,18 +88,18 @@ namespace AirParrot2
             {
                 SubMenuType = SubMenuTypes.Source;
 
-                AirParrotSourceListItem sourceItem1 = (AirParrotSourceListItem)menu;
+                AirParrotSourceListItem sourceMenu = (AirParrotSourceListItem)menu;
 
-                switch (sourceItem1.SourceType)
+                switch (sourceMenu.SourceType)
                 {
                     case AirParrotSourceListItem.SourceTypes.App:
                         ApplicationsGrid.Visibility = Visibility.Visible;
 
-                        if (sourceItem1.ApplicationChildren != null && sourceItem1.ApplicationChildren.Count > 0)
+                        if (sourceMenu.ApplicationChildren != null && sourceMenu.ApplicationChildren.Count > 0)
                         {
                             List<AirParrotSourceListItem> applications = new List<AirParrotSourceListItem>();
 
-                            foreach (APApplication application in sourceItem1.ApplicationChildren)
+                            foreach (APApplication application in sourceMenu.ApplicationChildren)
                             {
                                 AirParrotSourceListItem item = new AirParrotSourceListItem(application);
 
@@ -165,7 +165,7 @@ namespace AirParrot2
                 // The flag stops the sliders' ValueChanged handlers from writing the starting
                 // values back to the device.
                 InProcessOfManuallySettingValue      = true;
-                DestinationVolumeSlider.Value        = (double)Destination.VolumeLevel;
+                DestinationVolumeSlider.Value        = Destination.VolumeLevel;
                 // The native underscan is a fraction, while the slider works in percent from 0 to
                 // 10. For example, 0.05 is shown as 5.
                 DestinationUnderscanSlider.Value     = AirParrotNativeInstance.GetUnderscan(Destination.Service) * 100;
@@ -680,7 +680,6 @@ namespace AirParrot2
         {
             if (item == null) return;
 
-            Point p = new Point(0, 0);
             ListBoxItem parent = null;
 
             if (item.GetType() == typeof(AirParrotSourceListItem))
@@ -706,24 +705,23 @@ namespace AirParrot2
             {
                 CloseSubMenu();
                 PreviousSubMenuWindow = new SubMenuWindow(item, this, MainMenu, parent);
-                p = parent.PointToScreen(new Point(0, 0));
                 // Screen coordinates are converted from device pixels to WPF units. The
                 // working-area values are in pixels and must be converted the same way.
-                Matrix m = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
-                Point p1 = m.Transform(p);
-                Point p2 = m.Transform(new Point(PrimaryScreenWorkingArea.Width, PrimaryScreenWorkingArea.Height));
-                Point p3 = m.Transform(new Point(PrimaryScreenWorkingArea.Left, PrimaryScreenWorkingArea.Top));
+                Matrix fromDevice = PresentationSource.FromVisual(this).CompositionTarget.TransformFromDevice;
+                Point parentTopLeft = fromDevice.Transform(parent.PointToScreen(new Point(0, 0)));
+                Point workingAreaSize = fromDevice.Transform(new Point(PrimaryScreenWorkingArea.Width, PrimaryScreenWorkingArea.Height));
+                Point workingAreaTopLeft = fromDevice.Transform(new Point(PrimaryScreenWorkingArea.Left, PrimaryScreenWorkingArea.Top));
 
                 // A menu that already opens to the left of its owner keeps cascading left, clamped
                 // to the working area's left edge. Otherwise the child opens to the right and
                 // flips left when it would run past the right edge.
                 if (Left < Owner.Left)
                 {
-                    PreviousSubMenuWindow.Top = p1.Y;
+                    PreviousSubMenuWindow.Top = parentTopLeft.Y;
 
-                    if (Left - PreviousSubMenuWindow.Width < p3.X)
+                    if (Left - PreviousSubMenuWindow.Width < workingAreaTopLeft.X)
                     {
-                        PreviousSubMenuWindow.Left = p3.X;
+                        PreviousSubMenuWindow.Left = workingAreaTopLeft.X;
                     }
                     else
                     {
@@ -732,20 +730,20 @@ namespace AirParrot2
                 }
                 else
                 {
-                    PreviousSubMenuWindow.Top = p1.Y;
+                    PreviousSubMenuWindow.Top = parentTopLeft.Y;
 
-                    if (p1.X + parent.ActualWidth + PreviousSubMenuWindow.Width > p2.X)
+                    if (parentTopLeft.X + parent.ActualWidth + PreviousSubMenuWindow.Width > workingAreaSize.X)
                     {
-                        PreviousSubMenuWindow.Left = p1.X - PreviousSubMenuWindow.Width;
+                        PreviousSubMenuWindow.Left = parentTopLeft.X - PreviousSubMenuWindow.Width;
                     }
                     else
                     {
-                        PreviousSubMenuWindow.Left = p1.X + parent.ActualWidth;
+                        PreviousSubMenuWindow.Left = parentTopLeft.X + parent.ActualWidth;
                     }
                 }
 
                 // The child's height is capped so it ends at the bottom of the working area.
-                PreviousSubMenuWindow.MaxHeight = p2.Y - PreviousSubMenuWindow.Top;
+                PreviousSubMenuWindow.MaxHeight = workingAreaSize.Y - PreviousSubMenuWindow.Top;
                 PreviousSubMenuWindow.Owner     = this;
                 PreviousSubMenuWindow.Closed   += new EventHandler(PreviousSubMenuWindow_Closed);
                 PreviousSubMenuWindow.Show();
@@ -864,7 +862,7 @@ namespace AirParrot2
             if (item == null) return;
 
             // The slider's percent is turned into a fraction. For example, 7 becomes 0.07.
-            double localUnderscan = (double)underscan / 100.0;
+            double localUnderscan = underscan / 100.0;
             AirParrotNativeInstance.SetUnderscan(item.Service, localUnderscan);
         }
 
