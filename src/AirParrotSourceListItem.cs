@@ -81,7 +81,7 @@ namespace AirParrot2
         private double _DisplayResHeight;
         private bool _IsConnected;
         private bool _IsSelected;
-        private SourceTypes _SouceType;
+        private SourceTypes _SourceType;
 
         /// <summary>
         /// Returns the item itself, so a binding can pass the whole entry through a property path.
@@ -413,11 +413,11 @@ namespace AirParrot2
         {
             get
             {
-                return _SouceType;
+                return _SourceType;
             }
             set
             {
-                _SouceType = value;
+                _SourceType = value;
                 NotifyPropertyChanged("SourceType");
                 NotifyPropertyChanged("IconSource");
                 NotifyPropertyChanged("FullName");
@@ -438,7 +438,7 @@ namespace AirParrot2
         public AirParrotSourceListItem(Squirrels.APApplication app)
         {
             this._APApplicationObject = app;
-            this._SouceType = SourceTypes.App;
+            this._SourceType = SourceTypes.App;
             this.Name = app.Name;
             this._ApplicationWindowName = app.WindowName;
             this._ApplicationProcessId = app.ProcessID;
@@ -454,7 +454,7 @@ namespace AirParrot2
             _ApplicationIcon = null;
             // Icon.FromHandle runs only for a non-zero handle, so an app without an icon leaves
             // ApplicationIcon null and IconSource uses the bundled image.
-            if (((System.IntPtr)app.IconToIntPtr()).ToInt64() != 0)
+            if (app.IconToIntPtr().ToInt64() != 0)
             {
                 _ApplicationIcon = System.Drawing.Icon.FromHandle(app.IconToIntPtr());
             }
