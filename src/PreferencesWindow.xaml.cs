@@ -278,15 +278,15 @@ namespace AirParrot2
                 UseLocalizationCheckBox.IsEnabled = false;
             }
 
-            bool BAllowClearRecents;
-            String allowClearRecents = ConfigurationManager.AppSettings.Get("AllowClearRecents");
+            bool allowClearRecents;
+            String allowClearRecentsSetting = ConfigurationManager.AppSettings.Get("AllowClearRecents");
             // A value that fails to parse counts as false, so the button stays collapsed unless
             // the setting parses as true.
-            if (!allowClearRecents.TryParseBool(out BAllowClearRecents))
+            if (!allowClearRecentsSetting.TryParseBool(out allowClearRecents))
             {
-                BAllowClearRecents = false;
+                allowClearRecents = false;
             }
-            if (BAllowClearRecents)
+            if (allowClearRecents)
             {
                 ClearRecentsButton.Visibility = Visibility.Visible;
             }
@@ -422,10 +422,9 @@ namespace AirParrot2
             AirParrotRemoteWrapPanel.Children.Clear();
 
             List<APRemoteDevice> remotes = MainWindow.MainWindowInstance.AirParrotNativeInstance.GetPairedRemotes();
-            foreach (APRemoteDevice r in remotes)
+            foreach (APRemoteDevice remote in remotes)
             {
-                RemoteViewUserControl rC = new RemoteViewUserControl(r);
-                AirParrotRemoteWrapPanel.Children.Add(rC);
+                AirParrotRemoteWrapPanel.Children.Add(new RemoteViewUserControl(remote));
             }
         }
     }
