@@ -53,9 +53,9 @@ namespace AirParrot2 {
 		private static bool CheckDisableAutoUpdates()	{
 			// The flag is set before the read, so a failed read is cached too and is not retried.
 			DisableAutoUpdatesLoaded = true;
-			string aut = SquirrelsWPFObjects.SquirrelsWindowsRegistry.Read(SquirrelsWPFObjects.RegistryRootKeys.CurrentUserOrLocalMachine, @"Software\Squirrels\AirParrot 2", "DisableAutoUpdates");
+			string disableAutoUpdates = SquirrelsWPFObjects.SquirrelsWindowsRegistry.Read(SquirrelsWPFObjects.RegistryRootKeys.CurrentUserOrLocalMachine, @"Software\Squirrels\AirParrot 2", "DisableAutoUpdates");
 			bool val = false;
-			if (!SquirrelsWPFObjects.SquirrelsWPFExtendedFunctionality.TryParseBool(aut, out val))	{
+			if (!SquirrelsWPFObjects.SquirrelsWPFExtendedFunctionality.TryParseBool(disableAutoUpdates, out val))	{
 				// An unparsable or missing value keeps the cached default, false.
 				return _DisableAutoUpdates;
 			}
@@ -91,8 +91,8 @@ namespace AirParrot2 {
 		/// </summary>
 		private static bool CheckLaunchAtLogin() {
 			LaunchAtLoginLoaded = true;
-			System.Reflection.Assembly ass = System.Reflection.Assembly.GetExecutingAssembly();
-			string name = ass.GetName().Name;
+			System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+			string name = assembly.GetName().Name;
 			SquirrelsWPFObjects.RegistryRootKeys keys = default(SquirrelsWPFObjects.RegistryRootKeys);
 			string path = SquirrelsWPFObjects.SquirrelsWindowsRegistry.Read(SquirrelsWPFObjects.RegistryRootKeys.CurrentUserOrLocalMachine, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", name, out keys);
 			// Writes go only to CurrentUser. This flag reports an entry found under LocalMachine,
@@ -103,7 +103,7 @@ namespace AirParrot2 {
 			if (string.IsNullOrEmpty(path)) {
 				return false;
 			}
-			if (path.ToUpper() == ass.Location.ToUpper())	{
+			if (path.ToUpper() == assembly.Location.ToUpper())	{
 				return true;
 			}
 			return false;
@@ -220,9 +220,9 @@ namespace AirParrot2 {
 		}
 		private static bool CheckOpenMenuAtStartup() {
 			OpenMenuAtStartupLoaded = true;
-			string aut = SquirrelsWPFObjects.SquirrelsWindowsRegistry.Read(SquirrelsWPFObjects.RegistryRootKeys.CurrentUserOrLocalMachine, @"Software\Squirrels\AirParrot 2", "OpenMenuAtStartup");
+			string openMenuAtStartup = SquirrelsWPFObjects.SquirrelsWindowsRegistry.Read(SquirrelsWPFObjects.RegistryRootKeys.CurrentUserOrLocalMachine, @"Software\Squirrels\AirParrot 2", "OpenMenuAtStartup");
 			bool val = false;
-			if (!SquirrelsWPFObjects.SquirrelsWPFExtendedFunctionality.TryParseBool(aut, out val))	{
+			if (!SquirrelsWPFObjects.SquirrelsWPFExtendedFunctionality.TryParseBool(openMenuAtStartup, out val))	{
 				return _OpenMenuAtStartup;
 			}
 			return val;
@@ -254,11 +254,11 @@ namespace AirParrot2 {
 		private static bool CheckUseRoamingFolder() {
 			UseRoamingFolderLoaded = true;
 			string val = SquirrelsWPFObjects.SquirrelsWindowsRegistry.Read(SquirrelsWPFObjects.RegistryRootKeys.CurrentUserOrLocalMachine, @"Software\Squirrels\AirParrot 2", "UseRoamingFolder");
-			bool valB = false;
-			if (!SquirrelsWPFObjects.SquirrelsWPFExtendedFunctionality.TryParseBool(val, out valB)) {
+			bool useRoamingFolder = false;
+			if (!SquirrelsWPFObjects.SquirrelsWPFExtendedFunctionality.TryParseBool(val, out useRoamingFolder)) {
 				return _UseRoamingFolder;
 			}
-			return valB;
+			return useRoamingFolder;
 		}
 
 		/// <summary>
@@ -302,13 +302,13 @@ namespace AirParrot2 {
 		}
 
 		private static void StoreLaunchAtLogin(bool launchAtLogin) {
-			System.Reflection.Assembly ass = System.Reflection.Assembly.GetExecutingAssembly();
-			string name = ass.GetName().Name;
+			System.Reflection.Assembly assembly = System.Reflection.Assembly.GetExecutingAssembly();
+			string name = assembly.GetName().Name;
 			// Disabling writes an empty path rather than deleting the Run value.
 			// CheckLaunchAtLogin treats an empty path as off.
 			string path = string.Empty;
 			if (launchAtLogin) {
-				path = ass.Location;
+				path = assembly.Location;
 			}
 			SquirrelsWPFObjects.SquirrelsWindowsRegistry.Write(SquirrelsWPFObjects.RegistryRootKeys.CurrentUser, @"SOFTWARE\Microsoft\Windows\CurrentVersion\Run", name, path);
 			LaunchAtLoginLoaded = false;
