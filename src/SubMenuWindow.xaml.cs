@@ -433,18 +433,18 @@ namespace AirParrot2
                 Mouse.RemoveLostMouseCaptureHandler(this, SubMenuWindow_LostMouseCapture);
                 CloseOut();
 
-                Point  p1 = Mouse.GetPosition(SourceItem);
-                Rect r1 = new Rect(0, 0, SourceItem.ActualWidth, SourceItem.ActualHeight);
-                if (r1.Contains(p1))
+                Point  sourceItemPoint = Mouse.GetPosition(SourceItem);
+                Rect sourceItemBounds = new Rect(0, 0, SourceItem.ActualWidth, SourceItem.ActualHeight);
+                if (sourceItemBounds.Contains(sourceItemPoint))
                 {
                     IEnumerable<Button> buttons = SquirrelsWPFExtendedFunctionality.FindVisualChildren<Button>(SourceItem);
                     if (buttons != null)
                     {
                         foreach (Button button in buttons)
                         {
-                            Point  p2 = Mouse.GetPosition(button);
-                            Rect r2 = new Rect(0, 0, button.ActualWidth, button.ActualHeight);
-                            if (r2.Contains(p2))
+                            Point  buttonPoint = Mouse.GetPosition(button);
+                            Rect buttonBounds = new Rect(0, 0, button.ActualWidth, button.ActualHeight);
+                            if (buttonBounds.Contains(buttonPoint))
                             {
                                 ButtonAutomationPeer peer = new ButtonAutomationPeer(button);
                                 IInvokeProvider      invoke = peer.GetPattern(PatternInterface.Invoke) as IInvokeProvider;
@@ -476,31 +476,31 @@ namespace AirParrot2
 
                 if (PreviousSubMenuWindow != null)
                 {
-                    Point  p2 = Mouse.GetPosition(PreviousSubMenuWindow);
-                    Rect r2 = new Rect(0, 0, PreviousSubMenuWindow.Width, PreviousSubMenuWindow.Height);
-                    if (r2.Contains(p2))
+                    Point  childPoint = Mouse.GetPosition(PreviousSubMenuWindow);
+                    Rect childBounds = new Rect(0, 0, PreviousSubMenuWindow.Width, PreviousSubMenuWindow.Height);
+                    if (childBounds.Contains(childPoint))
                     {
                         closeout = false;
                     }
                 }
 
-                Point  p3 = Mouse.GetPosition(Owner);
-                Rect r3 = new Rect(0, 0, Owner.Width, Owner.Height);
-                if (r3.Contains(p3))
+                Point  ownerPoint = Mouse.GetPosition(Owner);
+                Rect ownerBounds = new Rect(0, 0, Owner.Width, Owner.Height);
+                if (ownerBounds.Contains(ownerPoint))
                 {
                     closeout = true;
                 }
 
-                Point  p4 = Mouse.GetPosition(MainMenu);
-                Rect r4 = new Rect(0, 0, MainMenu.Width, MainMenu.Height);
-                if (r4.Contains(p4))
+                Point  mainMenuPoint = Mouse.GetPosition(MainMenu);
+                Rect mainMenuBounds = new Rect(0, 0, MainMenu.Width, MainMenu.Height);
+                if (mainMenuBounds.Contains(mainMenuPoint))
                 {
                     closeout = true;
                 }
 
-                Point  p1 = Mouse.GetPosition(SourceItem);
-                Rect r1 = new Rect(0, 0, SourceItem.ActualWidth, SourceItem.ActualHeight);
-                if (r1.Contains(p1))
+                Point  sourceItemPoint = Mouse.GetPosition(SourceItem);
+                Rect sourceItemBounds = new Rect(0, 0, SourceItem.ActualWidth, SourceItem.ActualHeight);
+                if (sourceItemBounds.Contains(sourceItemPoint))
                 {
                     closeout = false;
                 }
